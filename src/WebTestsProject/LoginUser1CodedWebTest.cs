@@ -43,6 +43,7 @@ namespace WebTestsProject
                     "e%5f%69%6e%74%72%61%5f%66%61%6d%69%6c%79%5f%74%65%73%74%73%2f%4c%6f%67%69%6e%55%7" +
                     "3%65%72%5f%41%64%64%54%69%74%6c%65%2f%48%6f%6d%65%2e%61%73%70%78", false, false);
             ExtractHiddenFields extractionRule1 = new ExtractHiddenFields();
+            extractionRule1.ContextParameterName = "1";
             request0.ExtractValues += new EventHandler<ExtractionEventArgs>(extractionRule1.Extract);
             yield return request0;
             request0 = null;
@@ -57,18 +58,10 @@ namespace WebTestsProject
             FormPostHttpBody request1Body = new FormPostHttpBody();
             request1Body.FormPostParameters.Add("__EVENTTARGET", "");
             request1Body.FormPostParameters.Add("__EVENTARGUMENT", "");
-            request1Body.FormPostParameters.Add("__VIEWSTATE", "/wEPDwUJNjcwMzAwODExD2QWAgIED2QWAmYPZBYCAgMPD2QWAh4Fc3R5bGUFD2Rpc3BsYXk6bm9uZTsWAmYPZB" +
-                    "YSZg9kFgQCAg9kFgYCAQ8QDxYGHg1EYXRhVGV4dEZpZWxkBQtSb2xlTmFtZSUiDFN5c3RlbS5Xb" +
-                    "mVyYS5za2luDyuuAQABAAAAQk1pY3Jvc29mdC5WaXN1YWxTdHVkaW8uV2ViLkNvbnRyb2xzLkRh" +
-                    "dGFCb3VuZENvbnRyb2xIZWxwZXIrT2JqZWN0QnJvd3NhYmxlCgAAAARfdHlwAwAABBhTeXN0ZW0u" +
-                    "V2ViVUkuV2ViQ29udHJvbHMuRHJvcERvd25MaXN0AgAAAAsAAAAcAAAAAAAAAAAAAAAPFgJmZAY" +
-                    "DAQ8QDxYGHx8FC1JvbGVOYW1lHyAFDFN5c3RlbS5XZWJVSR8hCwgCHAAAAAAPAQEDAWQWAgIBDxY" +
-                    "GHgZpbm5lcmgeAQAWAgIDD2QWBAIBDxBkDxURAAxBZG1pbiwgVXNlcnMAA2NwYw16dS1jcGMtNDhi" +
-                    "LTUjTWVtYmVyc2hpcERyb3BEb3duTGlzdGJveBMzZFRHNlNYVWJOSWJqL19DMnhyWkE9PRA0MDgx" +
-                    "eVJhY1MzS0FyOTRXV3RhYjRBPT0AFcpARVP52VeJ9WWuQ7uJsp9/yUEH");
+            request1Body.FormPostParameters.Add("__VIEWSTATE", "{{$HIDDEN1.__VIEWSTATE}}");
             request1Body.FormPostParameters.Add("MembershipDropDownListbox", "3dTG6SXUbNIbj/_C2xrZA==");
             request1Body.FormPostParameters.Add("UsersLoginLinkButton", "Log On");
-            request1Body.FormPostParameters.Add("__EVENTVALIDATION", "/wEWBAK8m5adCwKPps7ADgL777r7DAKh5oC7BhDwaU55XsRvdDDQZQFYomlswEta/ZnT7XnUelc7KAsy");
+            request1Body.FormPostParameters.Add("__EVENTVALIDATION", "{{$HIDDEN1.__EVENTVALIDATION}}");
             request1Body.FormPostParameters.Add("RegisterUserLinkButton", "Register as a new user");
             request1Body.FormPostParameters.Add("UserName", "{{DataSource1.UserTestData.UserId}}");
             request1Body.FormPostParameters.Add("Password", "{{DataSource1.UserTestData.Password}}");

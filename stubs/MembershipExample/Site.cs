@@ -76,9 +76,10 @@ namespace MembershipExample
             }
             if (content != null)
             {
+                string state = Convert.ToBase64String(Encoding.UTF8.GetBytes(page + "|" + member));
                 response.OutputStream.Write(Encoding.UTF8.GetBytes("<form method=\"post\">"
-                    + "<input type=\"hidden\" name=\"__VIEWSTATE\" value=\""
-                    + Convert.ToBase64String(Encoding.UTF8.GetBytes(page + "|" + member)) + "\" />" + content
+                    + "<input type=\"hidden\" name=\"__VIEWSTATE\" value=\"" + state + "\" />"
+                    + "<input type=\"hidden\" name=\"__EVENTVALIDATION\" value=\"" + state + "\" />" + content
                     + "<div" + (member == null ? " style=\"display:none;\"" : "") + "><input type=\"submit\" name=\"LogOut\" value=\"Logout\" /></div></form>"));
             }
             response.Close();

@@ -43,6 +43,8 @@ namespace Microsoft.VisualStudio.TestTools.WebTesting.Rules
 
     public class ExtractHiddenFields
     {
+        public string ContextParameterName { get; set; }
+
         public void Extract(object sender, ExtractionEventArgs e)
         {
             MatchCollection inputs = Regex.Matches(e.Response.BodyString, "<input[^>]*type=\"hidden\"[^>]*>", RegexOptions.IgnoreCase);
@@ -50,7 +52,7 @@ namespace Microsoft.VisualStudio.TestTools.WebTesting.Rules
             foreach (Match input in inputs)
             {
                 string name = Regex.Match(input.Value, "name=\"([^\"]*)\"").Groups[1].Value;
-                e.WebTest.Context[name] = WebUtility.HtmlDecode(Regex.Match(input.Value, "value=\"([^\"]*)\"").Groups[1].Value);
+                e.WebTest.Context["$HIDDEN" + ContextParameterName + "." + name] = WebUtility.HtmlDecode(Regex.Match(input.Value, "value=\"([^\"]*)\"").Groups[1].Value);
             }
         }
     }
